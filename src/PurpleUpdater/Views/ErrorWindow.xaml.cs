@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PurpleUpdater.Views
+{
+	public partial class ErrorWindow : Window
+	{
+	}
+}
