@@ -6,6 +6,8 @@ public partial class CodeEmitter
 {
     private sealed partial class NestedAccessor : CodeEmitter.Operand
     {
+        private readonly CodeEmitter.Operand btx;
+
         /// <summary>
         /// Every read below is followed by a full fence and every write is preceded by one, so each
         /// access through this wrapper acts as a volatile read or write on the wrapped operand.
@@ -260,6 +262,24 @@ public partial class CodeEmitter
             }
             return items[count - 1];
         }
+    }
+
+    private abstract class Operand
+    {
+        public abstract bool ToBoolean();
+        public abstract float ToSingle();
+        public abstract byte ToByte();
+        public abstract object GetField(FieldInfo field);
+        public abstract void SetField(FieldInfo field, object value);
+        public abstract object GetBoxedValue();
+        public abstract CodeEmitter.Operand Clone();
+        public abstract ushort ToUInt16();
+        public abstract ulong ToUInt642();
+        public abstract int ToInt322();
+        public abstract double ToDouble();
+        public abstract void SetValue(object value);
+        public abstract CodeEmitter.Operand Unsupported();
+        public abstract uint ToUInt322();
     }
 
     private delegate void Handler(CodeEmitter emitter);

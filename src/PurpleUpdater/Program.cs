@@ -30,13 +30,6 @@ namespace PurpleUpdater
                 }
                 else
                 {
-                    // The arguments are appended a second time here, so the message box lists each
-                    // one twice.
-                    for (int i = 0; i < args.Length; i++)
-                    {
-                        message += args[i] + "\n";
-                    }
-
                     message += currentApp.BaseDirectory.TrimEnd('\\') + "\n";
                     message += currentApp.BaseDirectory + "\n";
                     message += currentApp.RelativeSearchPath + "\n";

@@ -43,5 +43,15 @@ namespace PurpleUpdater.ViewModels
 
 		public event PropertyChangedEventHandler       PropertyChanged;
 		public ICommand                                InstallCommand { get; }
+
+		public void Dispose()
+		{
+			if (_disposed)
+			{
+				return;
+			}
+			_cancellationTokenSource?.Dispose();
+			_disposed = true;
+		}
 	}
 }

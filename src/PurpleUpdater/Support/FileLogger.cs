@@ -1,0 +1,9 @@
+namespace PurpleUpdater.Support
+{
+	/// <summary>
+	/// Held by InstallViewModel; nothing in the program calls into it yet.
+	/// </summary>
+	internal sealed class FileLogger
+	{
+	}
+}
