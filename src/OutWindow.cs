@@ -73,18 +73,9 @@ internal class OutWindow
     /// </summary>
     public void CopyMatch(uint distance, uint length)
     {
-        uint index = pos - distance - 1u;
-        if (index >= windowSize)
-        {
-            index += windowSize;
-        }
         for (; length > 0u; length--)
         {
-            if (index >= windowSize)
-            {
-                index = 0u;
-            }
-            PutByte(buffer[index++]);
+            PutByte(GetByteAt(distance));
         }
     }
 
