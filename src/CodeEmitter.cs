@@ -149,7 +149,7 @@ public partial class CodeEmitter
 
         public void Insert(int index, T value)
         {
-            if (index > items.Length)
+            if (index > count)
             {
                 throw new IndexOutOfRangeException();
             }
