@@ -3,13 +3,13 @@
 /// </summary>
 internal struct BitTreeDecoder
 {
-    private readonly RangeDecoder[] probs;
+    private readonly BitDecoder[] probs;
     private readonly int numBitLevels;
 
     public BitTreeDecoder(int numBitLevels)
     {
         this.numBitLevels = numBitLevels;
-        probs = new RangeDecoder[1 << numBitLevels];
+        probs = new BitDecoder[1 << numBitLevels];
     }
 
     public void InitProbabilities()
@@ -23,7 +23,7 @@ internal struct BitTreeDecoder
     /// <summary>
     /// Decodes the symbol highest bit first.
     /// </summary>
-    public uint DecodeSymbol(RangeDecoder2 decoder)
+    public uint DecodeSymbol(RangeDecoder decoder)
     {
         uint node = 1u;
         for (int i = 0; i < numBitLevels; i++)
@@ -36,7 +36,7 @@ internal struct BitTreeDecoder
     /// <summary>
     /// Decodes the symbol lowest bit first, as the reverse tree.
     /// </summary>
-    public uint Decode(RangeDecoder2 decoder)
+    public uint Decode(RangeDecoder decoder)
     {
         return DecodeReverse(probs, 0u, decoder, numBitLevels);
     }
@@ -44,7 +44,7 @@ internal struct BitTreeDecoder
     /// <summary>
     /// Decodes lowest bit first through the tree whose root is probs[startIndex + 1].
     /// </summary>
-    public static uint DecodeReverse(RangeDecoder[] probs, uint startIndex, RangeDecoder2 decoder, int numBitLevels)
+    public static uint DecodeReverse(BitDecoder[] probs, uint startIndex, RangeDecoder decoder, int numBitLevels)
     {
         uint node = 1u;
         uint symbol = 0u;

@@ -8,16 +8,16 @@ public class LzmaDecoder
     private uint dictionarySizeCheck;
     private uint dictionarySize;
     private readonly BitTreeDecoder[] posSlotDecoders;
-    private readonly RangeDecoder[] posDecoders;
+    private readonly BitDecoder[] posDecoders;
     private BitTreeDecoder posAlignDecoder;
-    private readonly RangeDecoder[] isRepG1Decoders;
-    private readonly RangeDecoder[] isRepG2Decoders;
-    private readonly RangeDecoder[] isRep0LongDecoders;
-    private readonly RangeDecoder[] isRepG0Decoders;
-    private readonly RangeDecoder[] isMatchDecoders;
-    private readonly RangeDecoder[] isRepDecoders;
+    private readonly BitDecoder[] isRepG1Decoders;
+    private readonly BitDecoder[] isRepG2Decoders;
+    private readonly BitDecoder[] isRep0LongDecoders;
+    private readonly BitDecoder[] isRepG0Decoders;
+    private readonly BitDecoder[] isMatchDecoders;
+    private readonly BitDecoder[] isRepDecoders;
     private uint posStateMask;
-    private readonly RangeDecoder2 rangeDecoder;
+    private readonly RangeDecoder rangeDecoder;
     private readonly LzmaDecoder.LiteralDecoder literalDecoder;
     private readonly LzmaDecoder.LengthDecoder lenDecoder;
 
@@ -28,15 +28,15 @@ public class LzmaDecoder
     public LzmaDecoder()
     {
         outWindow = new OutWindow();
-        rangeDecoder = new RangeDecoder2();
-        isMatchDecoders = new RangeDecoder[192];
-        isRepDecoders = new RangeDecoder[12];
-        isRepG0Decoders = new RangeDecoder[12];
-        isRepG1Decoders = new RangeDecoder[12];
-        isRepG2Decoders = new RangeDecoder[12];
-        isRep0LongDecoders = new RangeDecoder[192];
+        rangeDecoder = new RangeDecoder();
+        isMatchDecoders = new BitDecoder[192];
+        isRepDecoders = new BitDecoder[12];
+        isRepG0Decoders = new BitDecoder[12];
+        isRepG1Decoders = new BitDecoder[12];
+        isRepG2Decoders = new BitDecoder[12];
+        isRep0LongDecoders = new BitDecoder[192];
         posSlotDecoders = new BitTreeDecoder[4];
-        posDecoders = new RangeDecoder[114];
+        posDecoders = new BitDecoder[114];
         posAlignDecoder = new BitTreeDecoder(4);
         lenDecoder = new LzmaDecoder.LengthDecoder();
         repLenDecoder = new LzmaDecoder.LengthDecoder();
@@ -314,12 +314,12 @@ public class LzmaDecoder
             }
         }
 
-        public byte DecodeNormal(RangeDecoder2 decoder, uint pos, byte prevByte)
+        public byte DecodeNormal(RangeDecoder decoder, uint pos, byte prevByte)
         {
             return coders[GetState(pos, prevByte)].DecodeSimple(decoder);
         }
 
-        public byte DecodeMatched(RangeDecoder2 decoder, uint pos, byte prevByte, byte matchByte)
+        public byte DecodeMatched(RangeDecoder decoder, uint pos, byte prevByte, byte matchByte)
         {
             return coders[GetState(pos, prevByte)].DecodeWithMatchByte(decoder, matchByte);
         }
@@ -348,9 +348,9 @@ public class LzmaDecoder
         /// </summary>
         private struct LiteralCoder
         {
-            private RangeDecoder[] probs;
+            private BitDecoder[] probs;
 
-            public byte DecodeWithMatchByte(RangeDecoder2 decoder, byte matchByte)
+            public byte DecodeWithMatchByte(RangeDecoder decoder, byte matchByte)
             {
                 uint symbol = 1u;
                 do
@@ -382,7 +382,7 @@ public class LzmaDecoder
                 }
             }
 
-            public byte DecodeSimple(RangeDecoder2 decoder)
+            public byte DecodeSimple(RangeDecoder decoder)
             {
                 uint symbol = 1u;
                 do
@@ -395,7 +395,7 @@ public class LzmaDecoder
 
             public void Allocate()
             {
-                probs = new RangeDecoder[768];
+                probs = new BitDecoder[768];
             }
         }
     }
@@ -404,10 +404,10 @@ public class LzmaDecoder
     {
         private uint numPosStates;
         private readonly BitTreeDecoder[] lowCoder;
-        private RangeDecoder choice2;
+        private BitDecoder choice2;
         private BitTreeDecoder highCoder;
         private readonly BitTreeDecoder[] midCoder;
-        private RangeDecoder choice;
+        private BitDecoder choice;
 
         public LengthDecoder()
         {
@@ -419,7 +419,7 @@ public class LzmaDecoder
         /// <summary>
         /// Lengths 0..7 use the low tree, 8..15 the mid tree, and 16..271 the 8-bit high tree.
         /// </summary>
-        public uint Decode(RangeDecoder2 decoder, uint posState)
+        public uint Decode(RangeDecoder decoder, uint posState)
         {
             if (choice.DecodeBit(decoder) == 0u)
             {

@@ -1,36 +1,63 @@
-/// <summary>
-/// One adaptive bit probability: the chance of a 0 bit in 1/2048ths, starting at one half.
-/// </summary>
-internal struct RangeDecoder
-{
-    private uint probability;
+using System.IO;
 
-    public void Reset()
+/// <summary>
+/// The range decoder over the compressed input stream.
+/// </summary>
+internal class RangeDecoder
+{
+    internal uint Range;
+    internal uint Code;
+    private Stream stream;
+
+    /// <summary>
+    /// Reads the first 5 bytes of the compressed data; the first of them is always 0.
+    /// </summary>
+    public void Init(Stream inStream)
     {
-        probability = 1024u;
+        stream = inStream;
+        Range = uint.MaxValue;
+        Code = 0u;
+        for (int i = 0; i < 5; i++)
+        {
+            Code = (Code << 8) | (byte)stream.ReadByte();
+        }
     }
 
     /// <summary>
-    /// Splits the range at the probability and moves it 1/32 of the way towards the decoded bit.
+    /// Decodes count bits of equal probability, highest bit first.
     /// </summary>
-    public uint DecodeBit(RangeDecoder2 decoder)
+    public uint DecodeDirectBits(int count)
     {
-        uint bound = (decoder.Range >> 11) * probability;
-        uint bit;
-        if (decoder.Code < bound)
+        uint result = 0u;
+        for (int i = 0; i < count; i++)
         {
-            decoder.Range = bound;
-            probability += (2048u - probability) >> 5;
-            bit = 0u;
+            Range >>= 1;
+            uint bit = 0u;
+            if (Code >= Range)
+            {
+                Code -= Range;
+                bit = 1u;
+            }
+            result = (result << 1) | bit;
+            Normalize();
         }
-        else
+        return result;
+    }
+
+    /// <summary>
+    /// Shifts in the next input byte once the range falls below 2^24.
+    /// </summary>
+    internal void Normalize()
+    {
+        if (Range < (1u << 24))
         {
-            decoder.Range -= bound;
-            decoder.Code -= bound;
-            probability -= probability >> 5;
-            bit = 1u;
+            Range <<= 8;
+            Code = (Code << 8) | (byte)stream.ReadByte();
         }
-        decoder.Normalize();
-        return bit;
+    }
+
+    public void ReleaseStream()
+    {
+        stream = null;
     }
 }
