@@ -84,7 +84,7 @@ public class LzmaDecoder
             {
                 throw new InvalidDataException();
             }
-            state.UpdateState();
+            state.UpdateLiteral();
             byte first = literalDecoder.DecodeNormal(rangeDecoder, 0u, 0);
             outWindow.PutByte(first);
             nowPos++;
@@ -108,7 +108,7 @@ public class LzmaDecoder
                     literal = literalDecoder.DecodeNormal(rangeDecoder, (uint)nowPos, prevByte);
                 }
                 outWindow.PutByte(literal);
-                state.UpdateState();
+                state.UpdateLiteral();
                 nowPos++;
                 continue;
             }
@@ -121,7 +121,7 @@ public class LzmaDecoder
                     // A zero bit here means a single-byte copy from rep0 with no length.
                     if (isRep0LongDecoders[(state.stateValue << 4) + posState].DecodeBit(rangeDecoder) == 0u)
                     {
-                        state.SetMatchState();
+                        state.UpdateShortRep();
                         outWindow.PutByte(outWindow.GetByteAt(rep0));
                         nowPos++;
                         continue;
@@ -154,7 +154,7 @@ public class LzmaDecoder
                 }
                 // Match lengths start at 2, so decoded values 0..271 become lengths 2..273.
                 len = repLenDecoder.Decode(rangeDecoder, posState) + 2u;
-                state.SetShortRepState();
+                state.UpdateRep();
             }
             else
             {
@@ -162,8 +162,8 @@ public class LzmaDecoder
                 rep2 = rep1;
                 rep1 = rep0;
                 len = 2u + lenDecoder.Decode(rangeDecoder, posState);
-                state.SetRepState();
-                uint posSlot = posSlotDecoders[StateMachine.NextLiteralState(len)].DecodeSymbol(rangeDecoder);
+                state.UpdateMatch();
+                uint posSlot = posSlotDecoders[StateMachine.GetLenToPosState(len)].DecodeSymbol(rangeDecoder);
                 if (posSlot >= 4u)
                 {
                     // Slots 4 and up encode a base plus extra bits; slot 9 gives 3 extra bits on a

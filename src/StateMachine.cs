@@ -7,7 +7,7 @@ internal static class StateMachine
     /// Picks the distance-slot coder from a match length that includes the minimum 2: len - 2, at
     /// most 3.
     /// </summary>
-    public static uint NextLiteralState(uint len)
+    public static uint GetLenToPosState(uint len)
     {
         len -= 2u;
         return len < 4u ? len : 3u;
@@ -25,7 +25,7 @@ internal static class StateMachine
         /// <summary>
         /// The transition after a literal.
         /// </summary>
-        public void UpdateState()
+        public void UpdateLiteral()
         {
             if (stateValue < 4u)
             {
@@ -49,7 +49,7 @@ internal static class StateMachine
         /// <summary>
         /// The transition after a one-byte copy from rep0.
         /// </summary>
-        public void SetMatchState()
+        public void UpdateShortRep()
         {
             stateValue = stateValue < 7u ? 9u : 11u;
         }
@@ -57,7 +57,7 @@ internal static class StateMachine
         /// <summary>
         /// The transition after a match with a repeated distance.
         /// </summary>
-        public void SetShortRepState()
+        public void UpdateRep()
         {
             stateValue = stateValue < 7u ? 8u : 11u;
         }
@@ -65,7 +65,7 @@ internal static class StateMachine
         /// <summary>
         /// The transition after a match with a new distance.
         /// </summary>
-        public void SetRepState()
+        public void UpdateMatch()
         {
             stateValue = stateValue < 7u ? 7u : 10u;
         }
