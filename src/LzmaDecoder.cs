@@ -4,7 +4,7 @@ using System.IO;
 public class LzmaDecoder
 {
     private readonly OutWindow outWindow;
-    private readonly LzmaDecoder.LengthDecoder repLenDecoder;
+    private readonly LengthDecoder repLenDecoder;
     private uint dictionarySizeCheck;
     private uint dictionarySize;
     private readonly BitTreeDecoder[] posSlotDecoders;
@@ -18,8 +18,8 @@ public class LzmaDecoder
     private readonly BitDecoder[] isRepDecoders;
     private uint posStateMask;
     private readonly RangeDecoder rangeDecoder;
-    private readonly LzmaDecoder.LiteralDecoder literalDecoder;
-    private readonly LzmaDecoder.LengthDecoder lenDecoder;
+    private readonly LiteralDecoder literalDecoder;
+    private readonly LengthDecoder lenDecoder;
 
     /// <summary>
     /// Probability tables sized for LZMA: 192 is 12 states times 16 position states, and 114 holds
@@ -38,9 +38,9 @@ public class LzmaDecoder
         posSlotDecoders = new BitTreeDecoder[4];
         posDecoders = new BitDecoder[114];
         posAlignDecoder = new BitTreeDecoder(4);
-        lenDecoder = new LzmaDecoder.LengthDecoder();
-        repLenDecoder = new LzmaDecoder.LengthDecoder();
-        literalDecoder = new LzmaDecoder.LiteralDecoder();
+        lenDecoder = new LengthDecoder();
+        repLenDecoder = new LengthDecoder();
+        literalDecoder = new LiteralDecoder();
         // Starts at a sentinel so the first real size differs and the window gets created.
         dictionarySize = uint.MaxValue;
         for (int i = 0; i < 4; i++)
@@ -57,8 +57,7 @@ public class LzmaDecoder
             // The check is at least 1, and the window is never below 4096 bytes; a size of 0 gives
             // a check of 1 and a 4096-byte window.
             dictionarySizeCheck = Math.Max(dictionarySize, 1u);
-            uint windowSize = Math.Max(dictionarySizeCheck, 4096u);
-            outWindow.Create(windowSize);
+            outWindow.Create(Math.Max(dictionarySizeCheck, 4096u));
         }
     }
 
@@ -85,8 +84,7 @@ public class LzmaDecoder
                 throw new InvalidDataException();
             }
             state.UpdateLiteral();
-            byte first = literalDecoder.DecodeNormal(rangeDecoder, 0u, 0);
-            outWindow.PutByte(first);
+            outWindow.PutByte(literalDecoder.DecodeNormal(rangeDecoder, 0u, 0));
             nowPos++;
         }
         while (nowPos < totalSize)
@@ -294,7 +292,7 @@ public class LzmaDecoder
     {
         private int numPrevBits;
         private uint posMask;
-        private LzmaDecoder.LiteralDecoder.LiteralCoder[] coders;
+        private LiteralCoder[] coders;
         private int numPosBits;
 
         /// <summary>
@@ -335,7 +333,7 @@ public class LzmaDecoder
             posMask = (1u << posBits) - 1u;
             numPrevBits = prevBits;
             uint total = 1u << (numPrevBits + numPosBits);
-            coders = new LzmaDecoder.LiteralDecoder.LiteralCoder[total];
+            coders = new LiteralCoder[total];
             for (uint i = 0u; i < total; i++)
             {
                 coders[i].Allocate();
