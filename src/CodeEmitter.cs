@@ -4,43 +4,43 @@ using System.Threading;
 
 public partial class CodeEmitter
 {
-    private sealed partial class NestedAccessor : CodeEmitter.Operand
+    private sealed partial class NestedAccessor : Operand
     {
-        private readonly CodeEmitter.Operand btx;
+        private readonly Operand inner;
 
         /// <summary>
         /// Every read below is followed by a full fence and every write is preceded by one, so each
         /// access through this wrapper acts as a volatile read or write on the wrapped operand.
         /// </summary>
-        public NestedAccessor(CodeEmitter.Operand inner)
+        public NestedAccessor(Operand inner)
         {
-            btx = inner;
+            this.inner = inner;
         }
 
         public override bool ToBoolean()
         {
-            bool value = btx.ToBoolean();
+            bool value = inner.ToBoolean();
             Thread.MemoryBarrier();
             return value;
         }
 
         public override float ToSingle()
         {
-            float value = btx.ToSingle();
+            float value = inner.ToSingle();
             Thread.MemoryBarrier();
             return value;
         }
 
         public override byte ToByte()
         {
-            byte value = btx.ToByte();
+            byte value = inner.ToByte();
             Thread.MemoryBarrier();
             return value;
         }
 
         public override object GetField(FieldInfo field)
         {
-            object value = btx.GetField(field);
+            object value = inner.GetField(field);
             Thread.MemoryBarrier();
             return value;
         }
@@ -48,12 +48,12 @@ public partial class CodeEmitter
         public override void SetField(FieldInfo field, object value)
         {
             Thread.MemoryBarrier();
-            btx.SetField(field, value);
+            inner.SetField(field, value);
         }
 
         public override object GetBoxedValue()
         {
-            object value = btx.GetBoxedValue();
+            object value = inner.GetBoxedValue();
             Thread.MemoryBarrier();
             return value;
         }
@@ -62,35 +62,35 @@ public partial class CodeEmitter
         /// Returns the same instance rather than a copy, so all holders of a clone share one
         /// wrapped operand.
         /// </summary>
-        public override CodeEmitter.Operand Clone()
+        public override Operand Clone()
         {
             return this;
         }
 
         public override ushort ToUInt16()
         {
-            ushort value = btx.ToUInt16();
+            ushort value = inner.ToUInt16();
             Thread.MemoryBarrier();
             return value;
         }
 
-        public override ulong ToUInt642()
+        public override ulong ToUInt64()
         {
-            ulong value = btx.ToUInt642();
+            ulong value = inner.ToUInt64();
             Thread.MemoryBarrier();
             return value;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
-            int value = btx.ToInt322();
+            int value = inner.ToInt32();
             Thread.MemoryBarrier();
             return value;
         }
 
         public override double ToDouble()
         {
-            double value = btx.ToDouble();
+            double value = inner.ToDouble();
             Thread.MemoryBarrier();
             return value;
         }
@@ -98,19 +98,19 @@ public partial class CodeEmitter
         public override void SetValue(object value)
         {
             Thread.MemoryBarrier();
-            btx.SetValue(value);
+            inner.SetValue(value);
         }
 
-        public override CodeEmitter.Operand Unsupported()
+        public override Operand Unsupported()
         {
-            CodeEmitter.Operand value = btx.Unsupported();
+            Operand value = inner.Unsupported();
             Thread.MemoryBarrier();
             return value;
         }
 
-        public override uint ToUInt322()
+        public override uint ToUInt32()
         {
-            uint value = btx.ToUInt322();
+            uint value = inner.ToUInt32();
             Thread.MemoryBarrier();
             return value;
         }
@@ -205,7 +205,7 @@ public partial class CodeEmitter
         public int IndexOf(T value)
         {
             // The search is bounded to count so spare slots past the end are never matched.
-            return Array.IndexOf<T>(items, value, 0, count);
+            return Array.IndexOf(items, value, 0, count);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ public partial class CodeEmitter
             {
                 capacity = required;
             }
-            Array.Resize<T>(ref items, capacity);
+            Array.Resize(ref items, capacity);
         }
 
         public void Add(T value)
@@ -272,14 +272,14 @@ public partial class CodeEmitter
         public abstract object GetField(FieldInfo field);
         public abstract void SetField(FieldInfo field, object value);
         public abstract object GetBoxedValue();
-        public abstract CodeEmitter.Operand Clone();
+        public abstract Operand Clone();
         public abstract ushort ToUInt16();
-        public abstract ulong ToUInt642();
-        public abstract int ToInt322();
+        public abstract ulong ToUInt64();
+        public abstract int ToInt32();
         public abstract double ToDouble();
         public abstract void SetValue(object value);
-        public abstract CodeEmitter.Operand Unsupported();
-        public abstract uint ToUInt322();
+        public abstract Operand Unsupported();
+        public abstract uint ToUInt32();
     }
 
     private delegate void Handler(CodeEmitter emitter);
@@ -307,7 +307,7 @@ public partial class CodeEmitter
     private interface GenericAccessor
     {
         void Handle(object value);
-        CodeEmitter.GenericAccessor Next();
+        GenericAccessor Next();
         unsafe void SetPointer(void* pointer);
         Type GetStoredType();
         object GetValue();
